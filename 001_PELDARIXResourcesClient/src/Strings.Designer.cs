@@ -382,5 +382,11 @@ namespace PELDARIX.Resources.Client {
                 return ResourceManager.GetString("S4059", resourceCulture);
             }
         }
+
+        public static string S4060 {
+            get {
+                return ResourceManager.GetString("S4060", resourceCulture);
+            }
+        }
     }
 }

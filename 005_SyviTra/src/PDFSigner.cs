@@ -11,6 +11,7 @@ using iText.Kernel.Pdf;
 using iText.License;
 using iText.Signatures;
 using Org.BouncyCastle.X509;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 
 namespace SyviTra;
 
@@ -233,7 +234,7 @@ public class PDFSigner : PDFSignerBase, IPDFSigner
         }
 
         // A fresh key handle is opened for each call and disposed when the signing finishes.
-        using (RSA privateKey = ClientSignatureUtils.GetRSA(_signingCert, _pin, _isHardware, _isProtected))
+        using (RSA privateKey = ClientSignatureUtils.GetRSA(_signingCert, _pin))
         {
             using (MemoryStream pdf = new MemoryStream(content))
             {
@@ -295,7 +296,7 @@ public class PDFSigner : PDFSignerBase, IPDFSigner
         {
             throw new PDFSignerException(Strings.S4010, file);
         }
-        using (RSA privateKey = ClientSignatureUtils.GetRSA(_signingCert, _pin, _isHardware, _isProtected))
+        using (RSA privateKey = ClientSignatureUtils.GetRSA(_signingCert, _pin))
         {
             using (Stream pdf = File.OpenRead(file))
             {
@@ -403,7 +404,7 @@ public class PDFSigner : PDFSignerBase, IPDFSigner
             pdfReader.Close();
 
             byte[] signed = null;
-            byte[][] signedHashList = null;
+            List<byte[]> signedHashList = null;
 
             // The lock is static, so hash signing is serialised across every PDFSigner instance.
             lock (_lockObject)

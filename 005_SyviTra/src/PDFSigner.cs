@@ -77,14 +77,14 @@ public class PDFSigner : PDFSignerBase, IPDFSigner
 
     public void Authenticate(string login, string password)
     {
+        // The IsNullOrEmpty extension trims its input, so whitespace-only credentials are
+        // rejected too.
+        if (login.IsNullOrEmpty() || password.IsNullOrEmpty())
+        {
+            throw new PDFSignerException(Strings.S4013);
+        }
         try
         {
-            // The IsNullOrEmpty extension trims its input, so whitespace-only credentials are
-            // rejected too.
-            if (login.IsNullOrEmpty() || password.IsNullOrEmpty())
-            {
-                throw new PDFSignerException(Strings.S4013);
-            }
             string allowed = null;
             serviceClientFactory.Instance.DirectorySignerLogin(login, password, out allowed);
             // Login counts as accepted only when the service returns a non-empty allowed string; a

@@ -1,4 +1,4 @@
-// Starts the stand-in server: StandInServer PORT FOLDER. It serves until Ctrl+C.
+// Starts the stand-in server: StandInServer PORT FOLDER LOGIN PASSWORD. It serves until Ctrl+C.
 using System;
 using System.IO;
 using System.Threading;
@@ -10,7 +10,7 @@ namespace StandIn
         static void Main(string[] args)
         {
             Directory.CreateDirectory(args[1]);
-            using (Server server = new Server(int.Parse(args[0]), args[1]))
+            using (Server server = new Server(int.Parse(args[0]), args[1], args[2], args[3]))
             {
                 Console.WriteLine("Stand-in server at " + server.BaseUrl + "; ca.cer, signer.pfx and tsa-client.pfx in " + args[1]);
                 ManualResetEvent stop = new ManualResetEvent(false);

@@ -1,9 +1,10 @@
-// Stand-in for the OCSP responder and the timestamp authority that the signing code reaches over
-// HTTP: both answer for the test CA on localhost.
+// Stand-in for the OCSP responder, the timestamp authority and the integration service that the
+// signing code reaches over HTTP, all on localhost.
 using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.ServiceModel;
 using System.Threading;
 using Org.BouncyCastle.Asn1.Cmp;
 using Org.BouncyCastle.Cms;
@@ -13,6 +14,7 @@ using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Store;
+using SyviTra;
 
 namespace StandIn
 {
@@ -21,10 +23,14 @@ namespace StandIn
         readonly HttpListener _listener = new HttpListener();
         readonly SecureRandom _random = new SecureRandom();
         readonly TimeStampTokenGenerator _tokenGenerator;
+        readonly ServiceHost _integrationService;
         public readonly string BaseUrl;
         public readonly TestCa Ca;
 
-        public Server(int port, string folder)
+        /// <summary>
+        /// The integration service accepts only login and password.
+        /// </summary>
+        public Server(int port, string folder, string login, string password)
         {
             BaseUrl = "http://localhost:" + port + "/";
             Ca = new TestCa(BaseUrl, folder);
@@ -32,10 +38,16 @@ namespace StandIn
             _tokenGenerator.SetCertificates(X509StoreFactory.Create("Certificate/Collection",
                 new X509CollectionStoreParameters(new[] { Ca.TsaCert, Ca.CaCert })));
 
-            _listener.Prefixes.Add(BaseUrl);
+            _listener.Prefixes.Add("http://+:" + port + "/");
             _listener.Start();
             new Thread(Listen) { IsBackground = true }.Start();
+
+            _integrationService = new ServiceHost(new IntegrationService(this, login, password), new Uri(IntegrationServiceUrl));
+            _integrationService.AddServiceEndpoint(typeof(IGM24IntegrationService), new BasicHttpBinding(), "");
+            _integrationService.Open();
         }
+
+        public string IntegrationServiceUrl => BaseUrl + "GM24WebApp/WebService/GM24IntegrationService.svc";
 
         public string TsaUrl => BaseUrl + "tsa";
 
@@ -140,6 +152,7 @@ namespace StandIn
 
         public void Dispose()
         {
+            _integrationService.Close();
             _listener.Close();
         }
     }

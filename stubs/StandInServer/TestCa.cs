@@ -75,7 +75,7 @@ namespace StandIn
         /// Issues a certificate under the CA, or the CA's own when CaCert is not made yet; every
         /// extension but the OCSP address is critical.
         /// </summary>
-        X509Certificate Issue(string subject, AsymmetricKeyParameter publicKey, bool isCa, params (DerObjectIdentifier Oid, Asn1Encodable Value)[] extensions)
+        public X509Certificate Issue(string subject, AsymmetricKeyParameter publicKey, bool isCa, params (DerObjectIdentifier Oid, Asn1Encodable Value)[] extensions)
         {
             BigInteger serial = new BigInteger(64, _random).Add(BigInteger.One);
             IssuedSerials.Add(serial);
@@ -96,11 +96,11 @@ namespace StandIn
         }
 
         /// <summary>
-        /// A PKCS#12 store with BouncyCastle's default 3DES key encryption, which Mono reads.
+        /// A PKCS#12 store with BouncyCastle's default 3DES key encryption, in DER, which Mono reads.
         /// </summary>
         byte[] Pfx(AsymmetricCipherKeyPair key, X509Certificate cert, string password)
         {
-            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+            Pkcs12Store store = new Pkcs12StoreBuilder().SetUseDerEncoding(true).Build();
             store.SetKeyEntry("key", new AsymmetricKeyEntry(key.Private), new[] { new X509CertificateEntry(cert), new X509CertificateEntry(CaCert) });
             MemoryStream output = new MemoryStream();
             store.Save(output, password.ToCharArray(), _random);

@@ -38,6 +38,7 @@ namespace StandIn
             _tokenGenerator.SetCertificates(X509StoreFactory.Create("Certificate/Collection",
                 new X509CollectionStoreParameters(new[] { Ca.TsaCert, Ca.CaCert })));
 
+            // Mono's WCF host takes the port on every address, so this listener shares that endpoint.
             _listener.Prefixes.Add("http://+:" + port + "/");
             _listener.Start();
             new Thread(Listen) { IsBackground = true }.Start();

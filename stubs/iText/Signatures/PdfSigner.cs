@@ -78,6 +78,7 @@ namespace iText.Signatures
         /// </summary>
         public void SignExternalContainer(IExternalSignatureContainer externalSignatureContainer, int estimatedSize)
         {
+            string gap = "<" + new string('0', estimatedSize * 2) + ">";
             byte[] prepared;
             using (PdfSharp.Pdf.PdfDocument document = PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(_reader.Bytes), PdfDocumentOpenMode.Modify))
             {
@@ -91,7 +92,7 @@ namespace iText.Signatures
                 }
                 signature.Elements["/M"] = new PdfDate(DateTime.Now);
                 signature.Elements["/ByteRange"] = new PdfLiteral(ByteRangePlaceholder);
-                signature.Elements["/Contents"] = new PdfLiteral("<" + new string('0', estimatedSize * 2) + ">");
+                signature.Elements["/Contents"] = new PdfLiteral(gap);
                 document.Internals.AddObject(signature);
 
                 PdfSharp.Pdf.PdfPage page = document.Pages[0];
@@ -124,8 +125,8 @@ namespace iText.Signatures
 
             string text = Encoding.ASCII.GetString(prepared);
             int rangeAt = text.IndexOf(ByteRangePlaceholder, StringComparison.Ordinal);
-            int gapStart = text.IndexOf("<" + new string('0', estimatedSize * 2) + ">", StringComparison.Ordinal);
-            int gapEnd = gapStart + estimatedSize * 2 + 2;
+            int gapStart = text.IndexOf(gap, StringComparison.Ordinal);
+            int gapEnd = gapStart + gap.Length;
             string byteRange = string.Format("[0 {0} {1} {2}]", gapStart, gapEnd, prepared.Length - gapEnd);
             Encoding.ASCII.GetBytes(byteRange.PadRight(ByteRangePlaceholder.Length)).CopyTo(prepared, rangeAt);
 

@@ -96,12 +96,14 @@ namespace StandIn
         }
 
         /// <summary>
-        /// A PKCS#12 store with BouncyCastle's default 3DES key encryption, in DER, which Mono reads.
+        /// A PKCS#12 store of the key and its certificate alone (with the CA beside them, certmgr at times
+        /// persisted the key where Mono does not look for it), with BouncyCastle's default 3DES key
+        /// encryption, in DER, which Mono reads.
         /// </summary>
         byte[] Pfx(AsymmetricCipherKeyPair key, X509Certificate cert, string password)
         {
             Pkcs12Store store = new Pkcs12StoreBuilder().SetUseDerEncoding(true).Build();
-            store.SetKeyEntry("key", new AsymmetricKeyEntry(key.Private), new[] { new X509CertificateEntry(cert), new X509CertificateEntry(CaCert) });
+            store.SetKeyEntry("key", new AsymmetricKeyEntry(key.Private), new[] { new X509CertificateEntry(cert) });
             MemoryStream output = new MemoryStream();
             store.Save(output, password.ToCharArray(), _random);
             return output.ToArray();

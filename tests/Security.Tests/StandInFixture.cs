@@ -9,6 +9,9 @@ using StandIn;
 using Xunit;
 using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 
+// Mono once failed a parallel run with "Method has zero rva" while loading assemblies on several threads.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Security.Tests
 {
     /// <summary>

@@ -127,10 +127,11 @@ namespace iText.Signatures
             int rangeAt = text.IndexOf(ByteRangePlaceholder, StringComparison.Ordinal);
             int gapStart = text.IndexOf(gap, StringComparison.Ordinal);
             int gapEnd = gapStart + gap.Length;
-            string byteRange = string.Format("[0 {0} {1} {2}]", gapStart, gapEnd, prepared.Length - gapEnd);
+            int[] ranges = { 0, gapStart, gapEnd, prepared.Length - gapEnd };
+            string byteRange = "[" + string.Join(" ", ranges) + "]";
             Encoding.ASCII.GetBytes(byteRange.PadRight(ByteRangePlaceholder.Length)).CopyTo(prepared, rangeAt);
 
-            WriteSigned(prepared, new[] { 0, gapStart, gapEnd, prepared.Length - gapEnd }, externalSignatureContainer, _output);
+            WriteSigned(prepared, ranges, externalSignatureContainer, _output);
         }
 
         /// <summary>

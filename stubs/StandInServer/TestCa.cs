@@ -8,6 +8,7 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
@@ -39,7 +40,15 @@ namespace StandIn
             CaCert = Issue("CN=Stand-in Test CA", CaKey.Public, true,
                 (X509Extensions.KeyUsage, new KeyUsage(KeyUsage.KeyCertSign | KeyUsage.CrlSign)));
 
-            AsymmetricCipherKeyPair signerKey = NewKey();
+            // Mono hands a store key to BTLS with D padded to the modulus length and DP, DQ, QInv to half of it,
+            // and BoringSSL refuses a padded value that starts with a zero byte: the signer goes into Mono's
+            // store, so its key is made again until each of those values fills its length.
+            AsymmetricCipherKeyPair signerKey;
+            do
+            {
+                signerKey = NewKey();
+            }
+            while (!FillsMonoLengths((RsaPrivateCrtKeyParameters)signerKey.Private));
             SignerCert = Issue("CN=Stand-in Signer", signerKey.Public, false,
                 (X509Extensions.KeyUsage, new KeyUsage(KeyUsage.DigitalSignature | KeyUsage.NonRepudiation)),
                 (X509Extensions.AuthorityInfoAccess, new AuthorityInformationAccess(new AccessDescription(AccessDescription.IdADOcsp,
@@ -69,6 +78,15 @@ namespace StandIn
             RsaKeyPairGenerator generator = new RsaKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(_random, 2048));
             return generator.GenerateKeyPair();
+        }
+
+        static bool FillsMonoLengths(RsaPrivateCrtKeyParameters key)
+        {
+            int length = key.Modulus.ToByteArrayUnsigned().Length;
+            return key.Exponent.ToByteArrayUnsigned().Length == length
+                && key.DP.ToByteArrayUnsigned().Length == length / 2
+                && key.DQ.ToByteArrayUnsigned().Length == length / 2
+                && key.QInv.ToByteArrayUnsigned().Length == length / 2;
         }
 
         /// <summary>

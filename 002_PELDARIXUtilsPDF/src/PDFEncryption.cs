@@ -25,13 +25,12 @@ namespace PELDARIX.Utils.PDF
             {
                 // Setup encryption properties
                 EncryptionProperties encryptionProperties = new EncryptionProperties();
-                // Encoding.ASCII turns each non-ASCII character into '?', so passwords that differ
-                // only in such characters give the same key bytes.
+                // AES-256 takes its passwords as UTF-8, so every character counts.
                 encryptionProperties.SetStandardEncryption(
                     /* User password */
-                    userPassword != null ? Encoding.ASCII.GetBytes(userPassword) : null, 
+                    userPassword != null ? Encoding.UTF8.GetBytes(userPassword) : null, 
                     /* Owner password */
-                    ownerPassword != null ? Encoding.ASCII.GetBytes(ownerPassword) : null, 
+                    ownerPassword != null ? Encoding.UTF8.GetBytes(ownerPassword) : null, 
                     /* Allow printing and copying */
                     EncryptionConstants.ALLOW_PRINTING | EncryptionConstants.ALLOW_COPY,
                     /* Encrypt with AES 256 bit */

@@ -25,6 +25,13 @@ namespace Security.Tests
             Assert.ThrowsAny<Exception>(() => PigDocument.Open(encrypted).GetPage(1));
             string trailer = System.Text.Encoding.ASCII.GetString(encrypted);
             Assert.Contains("/AESV3", trailer);
+
+            byte[] accented = PDFEncryption.Encrypt(TestPdf.Make("Secret page"), "owner-pass", "hasło");
+            using (PigDocument document = PigDocument.Open(accented, new ParsingOptions { Password = "hasło" }))
+            {
+                Assert.Contains("Secret page", document.GetPage(1).Text);
+            }
+            Assert.ThrowsAny<Exception>(() => PigDocument.Open(accented, new ParsingOptions { Password = "hasła" }).GetPage(1));
         }
 
         [Fact]

@@ -127,21 +127,19 @@ namespace PELDARIX.Utils.Crypto
 
         /// <summary>
         /// Fails with the resource message when the certificate has no private key; the provider is
-        /// disposed once the names are copied.
+        /// the certificate's own and stays open for its later uses.
         /// </summary>
         internal static void GetKeyContainer(X509Certificate2 cert, out string KeyContainerName, out string ProviderName, out int ProviderType)
         {
             KeyContainerName = null;
             ProviderName = null;
             ProviderType = 0;
-            using (RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)cert.PrivateKey)
-            {
-                if (rsa == null)
-                    throw new ApplicationException(string.Format(Strings.S4001, cert.SerialNumber));
-                KeyContainerName = rsa.CspKeyContainerInfo.KeyContainerName;
-                ProviderName = rsa.CspKeyContainerInfo.ProviderName;
-                ProviderType = rsa.CspKeyContainerInfo.ProviderType;
-            }
+            RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)cert.PrivateKey;
+            if (rsa == null)
+                throw new ApplicationException(string.Format(Strings.S4001, cert.SerialNumber));
+            KeyContainerName = rsa.CspKeyContainerInfo.KeyContainerName;
+            ProviderName = rsa.CspKeyContainerInfo.ProviderName;
+            ProviderType = rsa.CspKeyContainerInfo.ProviderType;
         }
     }
 }

@@ -69,9 +69,17 @@ namespace Security.Tests
                 Assert.True(publicKey.VerifyHash(hashes[1], signatures[1], HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
             }
 
+            X509Certificate2 storeCert = CertificateUtils.GetCertificateBySN(_standIn.SignerSerial);
+            // Looking up the key container leaves the certificate's own key usable.
+            CertificateUtils.GetKeyContainer(storeCert, out _, out _, out _);
+            using (RSA publicKey = storeCert.GetRSAPublicKey())
+            {
+                List<byte[]> signatures = ClientSignatureUtils.SignHashes(hashes, (RSA)storeCert.PrivateKey);
+                Assert.True(publicKey.VerifyHash(hashes[0], signatures[0], HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            }
+
             // The store overloads reopen the key through its container, which Mono leaves unnamed, so
             // they sign with a fresh key (shared/NOTES.md): only the count is checked.
-            X509Certificate2 storeCert = CertificateUtils.GetCertificateBySN(_standIn.SignerSerial);
             Assert.Equal(2, ClientSignatureUtils.SignHashes(hashes, storeCert, null).Count);
             Assert.Equal(2, ClientSignatureUtils.SignHashes(storeCert, null, hashes).Count);
             using (RSA rsa = ClientSignatureUtils.GetRSA(storeCert, null))

@@ -37,14 +37,14 @@ namespace PELDARIX.Utils.PDF
                     EncryptionConstants.ENCRYPTION_AES_256);
 
                 MemoryStream memPdf = new MemoryStream(pdf);
-                MemoryStream hashedPdf = new MemoryStream();
+                MemoryStream encryptedPdf = new MemoryStream();
 
                 PdfReader reader = new PdfReader(memPdf);
-                // The reader is consumed here and the encrypted copy is written to hashedPdf; the
+                // The reader is consumed here and the encrypted copy is written to encryptedPdf; the
                 // input array is not changed.
-                PdfEncryptor.Encrypt(reader, hashedPdf, encryptionProperties);
+                PdfEncryptor.Encrypt(reader, encryptedPdf, encryptionProperties);
 
-                return hashedPdf.ToArray();
+                return encryptedPdf.ToArray();
             } 
             catch (Exception e)
             {

@@ -9,14 +9,14 @@ namespace SyviTra;
 /// </summary>
 class GM24IntegrationServiceClientFactory
 {
-    string _adddress;
+    string _address;
     GM24IntegrationServiceClient _instance;
     DateTime _lastCallTime = DateTime.MinValue;
     bool _secureTransport = true;
 
     public GM24IntegrationServiceClientFactory(String address, Boolean secureTransport = true)
     {
-        _adddress = address;
+        _address = address;
         _secureTransport = secureTransport;
     }
 
@@ -54,7 +54,7 @@ class GM24IntegrationServiceClientFactory
                 ConfigureProxy(binding);
 
                 ContractDescription contract = ContractDescription.GetContract(typeof(IGM24IntegrationService));
-                EndpointAddress address = new EndpointAddress(_adddress);
+                EndpointAddress address = new EndpointAddress(_address);
                 ServiceEndpoint endpoint = new ServiceEndpoint(contract, binding, address);
                 _instance = new GM24IntegrationServiceClient(endpoint);
             }

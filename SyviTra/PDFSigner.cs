@@ -121,16 +121,16 @@ public class PDFSigner : PDFSignerBase, IPDFSigner
 
 
         // Maps the public enum onto the library enum; any unmatched value stays Any.
-        PELDARIX.Utils.Crypto.Enums.CertficateSource _source = PELDARIX.Utils.Crypto.Enums.CertficateSource.Any;
+        PELDARIX.Utils.Crypto.Enums.CertficateSource cryptoSource = PELDARIX.Utils.Crypto.Enums.CertficateSource.Any;
         if (source == CertficateSource.Hardware)
-            _source = PELDARIX.Utils.Crypto.Enums.CertficateSource.Hardware;
+            cryptoSource = PELDARIX.Utils.Crypto.Enums.CertficateSource.Hardware;
         if (source == CertficateSource.Software)
-            _source = PELDARIX.Utils.Crypto.Enums.CertficateSource.Software;
+            cryptoSource = PELDARIX.Utils.Crypto.Enums.CertficateSource.Software;
 
         // Returns the current-user certificates first, then the local-machine ones, with no
         // removal of duplicates.
-        result.AddRange(CertificateUtils.GetStoreCertificateList(StoreLocation.CurrentUser, _source));
-        result.AddRange(CertificateUtils.GetStoreCertificateList(StoreLocation.LocalMachine, _source));
+        result.AddRange(CertificateUtils.GetStoreCertificateList(StoreLocation.CurrentUser, cryptoSource));
+        result.AddRange(CertificateUtils.GetStoreCertificateList(StoreLocation.LocalMachine, cryptoSource));
 
         return result;
     }
@@ -379,14 +379,13 @@ public class PDFSigner : PDFSignerBase, IPDFSigner
         {
             var pdfReader = new PdfReader(pdf);
             var tempStream = new MemoryStream();
-            var pspa = new StampingProperties();
-            var pdfSigner = new PdfSigner(pdfReader, tempStream, pspa);
+            var stampingProperties = new StampingProperties();
+            var pdfSigner = new PdfSigner(pdfReader, tempStream, stampingProperties);
             // The field name must match the one given to SignDeferred below, or the deferred step
             // cannot find the space reserved for it.
             pdfSigner.SetFieldName("GM24Signature");
             pdfSigner.SetCertificationLevel(PdfSigner.NOT_CERTIFIED);
-            var sap = pdfSigner.GetSignatureAppearance();
-            sap.SetCertificate(_signingCertChain[0]);
+            pdfSigner.GetSignatureAppearance().SetCertificate(_signingCertChain[0]);
 
             var external = new PDFExternalSignatureContainer(_signingCertChain, PdfName.Adobe_PPKLite, PdfName.Adbe_pkcs7_detached, _ocsp);
             // 10240 bytes are reserved for the signature container, plus the OCSP length when one
@@ -397,7 +396,7 @@ public class PDFSigner : PDFSignerBase, IPDFSigner
                 contentEstimated += _ocsp.Length;
             }
             pdfSigner.SignExternalContainer(external, contentEstimated);
-            byte[] authHash = external.Hash;
+            byte[] documentHash = external.Hash;
             byte[] authAttributesHash = external.AuthenticatedAttributesHash;
             byte[] pdfWithPadding = tempStream.ToArray();
 
@@ -421,11 +420,11 @@ public class PDFSigner : PDFSignerBase, IPDFSigner
             PDFExternalSignatureContainer external2 = null;
             if (timestamp)
             {
-                external2 = new PDFExternalSignatureContainer(authHash, external.SignatureContainer, signed, _tsaUrl, _tsaCert, _tsaCertPassword, _ocsp);
+                external2 = new PDFExternalSignatureContainer(documentHash, external.SignatureContainer, signed, _tsaUrl, _tsaCert, _tsaCertPassword, _ocsp);
             }
             else
             {
-                external2 = new PDFExternalSignatureContainer(authHash, external.SignatureContainer, signed, null, null, null, _ocsp);
+                external2 = new PDFExternalSignatureContainer(documentHash, external.SignatureContainer, signed, null, null, null, _ocsp);
             }
 
             lock (_lockObject)

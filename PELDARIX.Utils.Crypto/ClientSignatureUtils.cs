@@ -19,7 +19,6 @@ namespace PELDARIX.Utils.Crypto
         /// </summary>
         public static List<byte[]> SignHashes(List<byte[]> hashes, X509Certificate2 cert, string pin)
         {
-            byte[] hash = null;
             List<byte[]> result = new List<byte[]>();
 
             if (!cert.HasPrivateKey)
@@ -69,8 +68,7 @@ namespace PELDARIX.Utils.Crypto
 
                 foreach (byte[] h in hashes)
                 {
-                    hash = cngProvider.SignHash(h, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                    result.Add(hash);
+                    result.Add(cngProvider.SignHash(h, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
                 }
             }
             else if (rsa is RSACryptoServiceProvider)
@@ -102,8 +100,7 @@ namespace PELDARIX.Utils.Crypto
                 {
                     foreach (byte[] h in hashes)
                     {
-                        hash = csp.SignHash(h, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                        result.Add(hash);
+                        result.Add(csp.SignHash(h, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
                     }
                 }
             }
@@ -152,9 +149,8 @@ namespace PELDARIX.Utils.Crypto
                         passwordBytes = new byte[Encoding.Unicode.GetByteCount(pin) + 2];
                         Encoding.Unicode.GetBytes(pin, 0, pin.Length, passwordBytes, 0);
                     }
-                    string propertyName = "SmartCardPin";
                     // Unlike SignHashes, the PIN property is set with the Persist option.
-                    CngProperty passwordProperty = new CngProperty(propertyName, passwordBytes, CngPropertyOptions.Persist);
+                    CngProperty passwordProperty = new CngProperty("SmartCardPin", passwordBytes, CngPropertyOptions.Persist);
 
                     cngProvider.Key.SetProperty(passwordProperty);
                 }
@@ -185,8 +181,7 @@ namespace PELDARIX.Utils.Crypto
 
                 rsa.Dispose();
 
-                var resultCrypto = new RSACryptoServiceProvider(cspParams);
-                return resultCrypto;
+                return new RSACryptoServiceProvider(cspParams);
             }
 
             return null;
@@ -198,13 +193,11 @@ namespace PELDARIX.Utils.Crypto
         /// </summary>
         public static List<byte[]> SignHashes(List<byte[]> hashes, RSA rsa)
         {
-            byte[] hash = null;
             List<byte[]> result = new List<byte[]>();
 
             foreach (byte[] h in hashes)
             {
-                hash = rsa.SignHash(h, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                result.Add(hash);
+                result.Add(rsa.SignHash(h, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
             }
 
             return result;
@@ -216,15 +209,13 @@ namespace PELDARIX.Utils.Crypto
         /// </summary>
         public static List<byte[]> SignHashes(X509Certificate2 cert, string PIN, List<byte[]> hashes)
         {
-            byte[] hash = null;
             List<byte[]> result = new List<byte[]>();
 
             foreach (byte[] h in hashes)
             {
                 using (RSA rsa = GetRSA(cert, PIN))
                 {
-                    hash = rsa.SignHash(h, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                    result.Add(hash);
+                    result.Add(rsa.SignHash(h, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
                 }
             }
 

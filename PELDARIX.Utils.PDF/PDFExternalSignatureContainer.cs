@@ -88,7 +88,7 @@ namespace PELDARIX.Utils.PDF
         }
         
         /// <summary>
-        /// Signs the document using the detached mode, CMS or CAdES equivalent. (Mark 1)
+        /// Signs the document using the detached mode, CMS or CAdES equivalent.
         /// This intermediary step is required because it is not possible to get an instance
         /// of PdfPKCS7 until the original document is hashed.
         /// </summary>

@@ -37,7 +37,7 @@ namespace PELDARIX.Utils.PDF
         }
 
         /// <summary>
-        /// Gets the hashes of the outlined documents to be signed and sets the required properties of the class based on the result of the Hash. (Mark 1)
+        /// Gets the hashes of the outlined documents to be signed and sets the required properties of the class based on the result of the Hash.
         /// CMS or CAdES signature - signs just the digest
         /// </summary>
         /// <param name="filesToSign">Files to sign.</param>
@@ -103,7 +103,7 @@ namespace PELDARIX.Utils.PDF
         }
 
         /// <summary>
-        /// Adds a signature onto the PDF throughout the file signature array, and sets the appropriate signed file variable. (Mark 2)
+        /// Adds a signature onto the PDF throughout the file signature array, and sets the appropriate signed file variable.
         /// </summary>
         /// <param name="filesToSign">Files to sign.</param>
         /// <param name="signatures">Digital signatures.</param>
